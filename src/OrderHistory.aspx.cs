@@ -215,6 +215,7 @@ public partial class FrontEnd_OrderHistory : System.Web.UI.Page
                 else
                 {
                     strRes = "No record found";
+                    Response.Write(strRes);
                 }
                 #endregion
                 #endregion
