@@ -102,7 +102,7 @@ public class OrderHistoryTests
         Assert.Equal("", Host.Get(Db.Replace("trading_pw", "wrong") + "&DealerId=XT3&lnSerialNo=7"));
         string written = File.ReadAllText(log).Substring((int)start);
         Assert.Contains("DBIP=127.0.0.1&DBName=trading&DBUID=trading&DealerId=XT3&lnSerialNo=7", written);
-        Assert.DoesNotContain("wrong", written.Split('\n')[0]);
+        Assert.DoesNotContain("wrong", written);
         Assert.Contains("MySqlException", written);
     }
 }
