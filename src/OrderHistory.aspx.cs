@@ -132,12 +132,12 @@ public partial class FrontEnd_OrderHistory : System.Web.UI.Page
 
                 if (nvQS["colsep"] != null)
                 {
-                    colsep = nvQS["colsep"].Trim();
+                    colsep = nvQS["colsep"];
                 }
 
                 if (nvQS["rowsep"] != null)
                 {
-                    rowsep = nvQS["rowsep"].Trim();
+                    rowsep = nvQS["rowsep"];
                 }
                 #endregion
 
@@ -222,6 +222,7 @@ public partial class FrontEnd_OrderHistory : System.Web.UI.Page
             }
             catch (Exception ex)
             {
+                Response.StatusCode = 500;
                 FT.LogWriter.WriteLog("OrderHistory.aspx", "Page_Load", ex.ToString(), "PG");
             }
         }

@@ -41,6 +41,7 @@ public class OrderHistoryTests
         string body = Host.Get(Db + "&DealerId=XT1&lnSerialNo=7&colsep=|&rowsep=%23");
         Assert.StartsWith("7|XT1|||ABC|", body);
         Assert.Equal(new[] { "ABC", "DEF" }, Cells(body, 4, "|", "#"));
+        Assert.Equal(new[] { "ABC", "DEF" }, Cells(Host.Get(Db + "&DealerId=XT1&lnSerialNo=7&colsep=%09&rowsep=%0A"), 4, "\t", "\n"));
     }
 
     [Fact]
