@@ -41,12 +41,12 @@ public partial class FrontEnd_OrderHistory : System.Web.UI.Page
             #region Key Generated from Different Sources
             try
             {
-                string type = Convert.ToString(Request.QueryString["type"]);
+                string type = Request.QueryString["type"];
                 if (type == "1" || type == "2")//1. Old, 2. New
                 {
                     if (Request.QueryString["enct"] != null)
                     {
-                        string enct = Convert.ToString(Request.QueryString["enct"]);
+                        string enct = Request.QueryString["enct"];
 
                         #region Type 1: Old Encryption Mechanism
                         if (type == "1")
@@ -148,7 +148,7 @@ public partial class FrontEnd_OrderHistory : System.Web.UI.Page
                 {
                     for (int idx = 0; idx < arrSeq.Length; idx++)
                     {
-                        dtNew.Columns.Add(arrSeq[idx].Trim().ToString());
+                        dtNew.Columns.Add(arrSeq[idx].Trim());
                     }
                 }
                 #region Database Connection
@@ -202,14 +202,13 @@ public partial class FrontEnd_OrderHistory : System.Web.UI.Page
                         dtNew.Rows.Add(dtrow);
                         for (int icol = 0; icol < arrSeq.Length; icol++)
                         {
-                            dtNew.Rows[irow][arrSeq[icol].Trim().ToString()] = dsRes.Tables[0].Rows[irow][arrSeq[icol].Trim().ToString()];
+                            dtNew.Rows[irow][arrSeq[icol].Trim()] = dsRes.Tables[0].Rows[irow][arrSeq[icol].Trim()];
                         }
                     }
 
-                    strRes = ProcessDataTable(dtNew, Convert.ToString(colsep), Convert.ToString(rowsep));
+                    strRes = ProcessDataTable(dtNew, colsep, rowsep);
 
-                    System.Web.UI.Page wepPage = Page;
-                    wepPage.Response.Write(strRes);
+                    Response.Write(strRes);
                     return true;
                 }
                 else
@@ -265,7 +264,7 @@ public partial class FrontEnd_OrderHistory : System.Web.UI.Page
                     }
                 }
             }
-            strTable = sb.ToString(0, sb.Length);
+            strTable = sb.ToString();
         }
         catch (Exception ex)
         {
