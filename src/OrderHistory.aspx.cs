@@ -51,7 +51,7 @@ public partial class FrontEnd_OrderHistory : System.Web.UI.Page
                         #region Type 1: Old Encryption Mechanism
                         if (type == "1")
                         {
-                            string download_price = string.Empty;
+                            string decodedQuery = string.Empty;
                             byte[] decbuff = null;
                             try
                             {
@@ -61,10 +61,10 @@ public partial class FrontEnd_OrderHistory : System.Web.UI.Page
 
                             if (decbuff != null)
                             {
-                                download_price = System.Text.Encoding.ASCII.GetString(decbuff);
+                                decodedQuery = System.Text.Encoding.ASCII.GetString(decbuff);
                             }
-                            FT.GenericBL.ErrorLog.WriteLog("OrderHistory.aspx", "3.OrderHistoryParameter", MaskSecrets(HttpUtility.ParseQueryString(download_price)));
-                            nvQS = HttpUtility.ParseQueryString(download_price);
+                            FT.GenericBL.ErrorLog.WriteLog("OrderHistory.aspx", "3.OrderHistoryParameter", MaskSecrets(HttpUtility.ParseQueryString(decodedQuery)));
+                            nvQS = HttpUtility.ParseQueryString(decodedQuery);
                         }
                         #endregion
 
